@@ -323,7 +323,7 @@ namespace NIDV.Manager
                         Logo = logoPathSmall,
                         Title = TranslationManager.Instance.Translate("ConnectSmartcardReader"),
                         DeviceImage = "pack://application:,,,/Images/smartcard.png",
-                        DeviceContent = _deviceViewModels[DevType.SMARTCARD].View,
+                        DeviceContent = _deviceViewModels[DevType.SmartCard].View,
                         FontFamily = FontFamilyManager.Instance.FontFamily(LocaleManager.CurrentCulture)
                     };
                     _scVM.OnClosed += ScVM_OnClosed;
@@ -340,7 +340,7 @@ namespace NIDV.Manager
                 {
                     // Disposes the device view model and clears the field, so the next access
                     // builds a fresh page for the same reader.
-                    _deviceViewModels.DisposeViewModel(DevType.SMARTCARD);
+                    _deviceViewModels.DisposeViewModel(DevType.SmartCard);
 
                     _scVM.OnClosed -= ScVM_OnClosed;
                     _scVM = null;
@@ -362,7 +362,7 @@ namespace NIDV.Manager
                         Logo = logoPathSmall,
                         Title = TranslationManager.Instance.Translate("ConnectBarcodeReader"),
                         DeviceImage = "pack://application:,,,/Images/barcode.png",
-                        DeviceContent = _deviceViewModels[DevType.BARCODE].View,
+                        DeviceContent = _deviceViewModels[DevType.Barcode].View,
                         FontFamily = FontFamilyManager.Instance.FontFamily(LocaleManager.CurrentCulture)
                     };
                     _bcVM.OnClosed += BcVM_OnClosed;
@@ -377,7 +377,7 @@ namespace NIDV.Manager
             {
                 if (_bcVM != null)
                 {
-                    _deviceViewModels.DisposeViewModel(DevType.BARCODE);
+                    _deviceViewModels.DisposeViewModel(DevType.Barcode);
 
                     _bcVM.OnClosed -= BcVM_OnClosed;
                     _bcVM = null;
@@ -400,7 +400,7 @@ namespace NIDV.Manager
                         Logo = logoPathSmall,
                         Title = TranslationManager.Instance.Translate("ConnectMrzReader"),
                         DeviceImage = "pack://application:,,,/Images/mrz.png",
-                        DeviceContent = _deviceViewModels[DevType.MRZ].View,
+                        DeviceContent = _deviceViewModels[DevType.Mrz].View,
                         FontFamily = FontFamilyManager.Instance.FontFamily(LocaleManager.CurrentCulture)
                     };
                     _mrzVM.OnClosed += MrzVM_OnClosed;
@@ -415,7 +415,7 @@ namespace NIDV.Manager
             {
                 if (_mrzVM != null)
                 {
-                    _deviceViewModels.DisposeViewModel(DevType.MRZ);
+                    _deviceViewModels.DisposeViewModel(DevType.Mrz);
 
                     _mrzVM.OnClosed -= MrzVM_OnClosed;
                     _mrzVM = null;
@@ -637,7 +637,7 @@ namespace NIDV.Manager
 
         /// <summary>
         /// Shows one device page. With a single expected view, only Finish is visible. devType must
-        /// be SMARTCARD, BARCODE or MRZ so that SwitchView(0) has a page to show.
+        /// be SmartCard, Barcode or Mrz so that SwitchView(0) has a page to show.
         /// </summary>
         public void ShowConfigWizerd(CompositionContainer shellContainer, DevType devType)
         {
@@ -650,13 +650,13 @@ namespace NIDV.Manager
 
             switch (devType)
             {
-                case DevType.SMARTCARD:
+                case DevType.SmartCard:
                     _expectedViews.Add("SC");
                     break;
-                case DevType.BARCODE:
+                case DevType.Barcode:
                     _expectedViews.Add("BC");
                     break;
-                case DevType.MRZ:
+                case DevType.Mrz:
                     _expectedViews.Add("MRZ");
                     break;
             }

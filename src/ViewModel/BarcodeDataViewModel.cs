@@ -1,13 +1,13 @@
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
-using ObmeNia.ShellService.MVVM;
+using TigerApp.ShellService.MVVM;
 using NIDV.View;
-using ObmeNia.ShellService.Commands;
-using ObmeNia.ShellService.Mediators;
-using ObmeNia.Model;
-using ObmeNia.Localization.Language;
-using ObmeNia.Utility.WinRegistry;
+using TigerApp.ShellService.Commands;
+using TigerApp.ShellService.Mediators;
+using TigerApp.Model;
+using TigerApp.Localization.Language;
+using TigerApp.Utility.WinRegistry;
 using DeviceLib;
 using NIDV.Infrastructure.Globals;
 using NIDV.Manager;
@@ -235,7 +235,7 @@ namespace NIDV.ViewModel
                 // If VID or PID is missing, no device is selected and no popup is shown.
                 if (pairs.ContainsKey("VID") && pairs.ContainsKey("PID"))
                 {
-                    ObmeNia.BarcodeScanner.BarcodeScanner.Instance.SelectedDevice = new DeviceInfo()
+                    TigerApp.BarcodeScanner.BarcodeScanner.Instance.SelectedDevice = new DeviceInfo()
                         {
                             Pid = pairs["PID"].Trim(),
                             Vid = pairs["VID"]
@@ -243,11 +243,11 @@ namespace NIDV.ViewModel
 
                     // Device and handlers are set before the reset, so any event the reset raises
                     // is handled here.
-                    ObmeNia.BarcodeScanner.BarcodeScanner.Instance.OnBarcodeDataReceived += ScannerOnBarcodeDataReceived;
-                    ObmeNia.BarcodeScanner.BarcodeScanner.Instance.OnBarcodeConnected += Instance_OnBarcodeConnected;
-                    ObmeNia.BarcodeScanner.BarcodeScanner.Instance.ResetBarcodeDevs();
+                    TigerApp.BarcodeScanner.BarcodeScanner.Instance.OnBarcodeDataReceived += ScannerOnBarcodeDataReceived;
+                    TigerApp.BarcodeScanner.BarcodeScanner.Instance.OnBarcodeConnected += Instance_OnBarcodeConnected;
+                    TigerApp.BarcodeScanner.BarcodeScanner.Instance.ResetBarcodeDevs();
 
-                    if (ObmeNia.BarcodeScanner.BarcodeScanner.Instance.IsDeviceConnected)
+                    if (TigerApp.BarcodeScanner.BarcodeScanner.Instance.IsDeviceConnected)
                     {
                         ShowPopupMessage(TranslationManager.Instance.Translate("PleaseReadBarcode"), false);
                         _popupMessageKey = "PleaseReadBarcode";
@@ -347,8 +347,8 @@ namespace NIDV.ViewModel
         public override void OnRemoveView()
         {
             // Only the data handler is detached here, before the scanner singleton is closed.
-            ObmeNia.BarcodeScanner.BarcodeScanner.Instance.OnBarcodeDataReceived -= ScannerOnBarcodeDataReceived;
-            ObmeNia.BarcodeScanner.BarcodeScanner.Close();
+            TigerApp.BarcodeScanner.BarcodeScanner.Instance.OnBarcodeDataReceived -= ScannerOnBarcodeDataReceived;
+            TigerApp.BarcodeScanner.BarcodeScanner.Close();
         }
         #endregion
 

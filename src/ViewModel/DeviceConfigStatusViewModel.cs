@@ -3,8 +3,8 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using NIDV.Infrastructure.Globals;
 using NIDV.View;
-using ObmeNia.ShellService.MVVM;
-using ObmeNia.Utility.WinRegistry;
+using TigerApp.ShellService.MVVM;
+using TigerApp.Utility.WinRegistry;
 
 namespace NIDV.ViewModel
 {

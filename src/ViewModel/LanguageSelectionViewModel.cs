@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 using NIDV.View;
-using ObmeNia.Localization;
-using ObmeNia.Localization.Contracts;
-using ObmeNia.ShellService.Commands;
-using ObmeNia.ShellService.MVVM;
-using ObmeNia.Utility.Extensions;
-using ObmeNia.Utility.WinRegistry;
+using TigerApp.Localization;
+using TigerApp.Localization.Contracts;
+using TigerApp.ShellService.Commands;
+using TigerApp.ShellService.MVVM;
+using TigerApp.Utility.Extensions;
+using TigerApp.Utility.WinRegistry;
 using NIDV.Infrastructure.Globals;
 
 namespace NIDV.ViewModel
@@ -18,7 +18,7 @@ namespace NIDV.ViewModel
     /// </summary>
     [Export]
     [PartCreationPolicy(CreationPolicy.NonShared)]
-    public class LanguageSelectionViewModel : ObmeNia.ShellService.MVVM.ViewModelBase
+    public class LanguageSelectionViewModel : TigerApp.ShellService.MVVM.ViewModelBase
     {
         #region Params
         private OptimizedObservableCollection<CultureBean> _cultureCollection;
@@ -134,7 +134,7 @@ namespace NIDV.ViewModel
             catch (Exception exp)
             {
                 // Errors are only logged, and the form stays open.
-                ObmeNia.Logging.Log.Error("There was an error when changing culture.", exp, "CheckedLanguageCommandAction");                
+                TigerApp.Logging.Log.Error("There was an error when changing culture.", exp, "CheckedLanguageCommandAction");                
             }
         }
 

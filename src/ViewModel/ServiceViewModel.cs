@@ -167,7 +167,7 @@ namespace NIDV.ViewModel
                         if (serReturnPort == -1)
                         {
                             string errorMsg = TigerApp.Localization.Language.TranslationManager.Instance.Translate("NoPortAvailable", new System.Globalization.CultureInfo(LocaleManager.CurrentCulture), TigerApp.Localization.Language.Mode.Deploy);
-                            Mediator.Instance.NotifyColleagues("ShowMessage", errorMsg);
+                            Mediator.Instance.NotifyColleagues("NOTIFY_SHOW_MSG", errorMsg);
                         }
                         // Any other result, -1 included, stops the service and reports Port. So a
                         // -1 shows both messages.
@@ -175,7 +175,7 @@ namespace NIDV.ViewModel
                         {
                             StopService();
                             string msg = String.Format(TigerApp.Localization.Language.TranslationManager.Instance.Translate("PortNotAvailable", new System.Globalization.CultureInfo(LocaleManager.CurrentCulture), TigerApp.Localization.Language.Mode.Deploy), Port);
-                            Mediator.Instance.NotifyColleagues("ShowMessage", msg);
+                            Mediator.Instance.NotifyColleagues("NOTIFY_SHOW_MSG", msg);
                             return;
                         }
 

@@ -1,0 +1,29 @@
+// Stand-in for the maker's TigerApp.ShellService library (not available): change notification base.
+using System;
+using System.ComponentModel;
+using System.Linq.Expressions;
+
+namespace TigerApp.ShellService.MVVM
+{
+    public abstract class ObservableObj : INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Raises PropertyChanged for the property the expression names, e.g. () => Name.
+        /// </summary>
+        protected void OnPropertyChanged<T>(Expression<Func<T>> property)
+        {
+            OnPropertyChanged(((MemberExpression)property.Body).Member.Name);
+        }
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            var handler = PropertyChanged;
+            if (handler != null)
+            {
+                handler(this, new PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+}
