@@ -46,7 +46,6 @@ namespace WcfService
             {
                 StopService();
                 var host = new WebServiceHost(typeof(DataService), new Uri(ServiceEndpoint));
-                host.AddServiceEndpoint(typeof(IDataService), new WebHttpBinding { HostNameComparisonMode = HostNameComparisonMode.Exact }, "");
                 host.Open();
                 _host = host;
             }

@@ -594,7 +594,7 @@ namespace NIDV.ViewModel
             try
             {
                 //load pdf
-                string exeFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                string exeFolder = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
                 string path = Path.Combine(exeFolder, "api_documentation.pdf");
 
                 Log.Info("PDF File: " + path, "PdfCommandAction");

@@ -1,0 +1,231 @@
+using System;
+using System.ComponentModel.Composition.Hosting;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml.Serialization;
+using DeviceLib;
+using Newtonsoft.Json;
+using NIDV.Infrastructure.Globals;
+using NIDV.Manager;
+using NIDV.View;
+using NIDV.ViewModel;
+using TigerApp.BarcodeScanner;
+using TigerApp.Localization.Language;
+using TigerApp.Model;
+using TigerApp.MRZReader;
+using TigerApp.MrzDecoder.core;
+using TigerApp.MrzDecoder.record;
+using TigerApp.ShellService.Commands;
+using TigerApp.ShellService.Mediators;
+using TigerApp.ShellService.MVVM;
+using TigerApp.SmartCardHandler;
+using TigerApp.Utility.WinRegistry;
+using WcfService;
+using Xunit;
+
+namespace NIDV.Tests
+{
+    public class ReadingTests : TestBase
+    {
+        private class ChipView : IChipDataView { public IViewModel ViewModel { get; set; } }
+        private class BarcodeView : IBarcodeDataView { public IViewModel ViewModel { get; set; } }
+        private class MrzView : IMRZDataView { public IViewModel ViewModel { get; set; } }
+
+        // TD1 of NID 1234567890 (longer than 9: goes on in the optional data), born 31/01/90, expires 31/01/30.
+        private const string Td1 = "IDBGD123456789<07<<<<<<<<<<<<<\n9001310M3001318BGD<<<<<<<<<<<0\nKARIM<<ABDUL<RAHMAN<<<<<<<<<<<";
+        // The TD3 sample of ICAO 9303 part 4.
+        private const string Td3 = "P<UTOERIKSSON<<ANNA<MARIA<<<<<<<<<<<<<<<<<<<\r\nL898902C36UTO7408122F1204159ZE184226B<<<<<10";
+
+        private string _bench;
+
+        /// <summary>A fresh bench with these devices.txt lines; device singletons start afresh on it.</summary>
+        private void NewBench(params string[] devices)
+        {
+            _bench = Path.Combine(Path.GetTempPath(), "nidv-bench-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(_bench);
+            File.WriteAllLines(Path.Combine(_bench, "devices.txt"), devices);
+            Environment.SetEnvironmentVariable("NIDV_DEVICE_BENCH", _bench);
+            SmartCardUtils.Close();
+            BarcodeScanner.Close();
+            MRZReader.Close();
+        }
+
+        private void PutCard(string reader, string set, string record, string text)
+        {
+            var dir = Path.Combine(_bench, "cards", reader, set);
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, record + ".txt"), text);
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            for (var i = 0; i < 100 && !condition(); i++)
+                Thread.Sleep(50);
+            Assert.True(condition());
+        }
+
+        private static string T(string key)
+        {
+            return TranslationManager.Instance.Translate(key);
+        }
+
+        /// <summary>The view model never detaches its device handlers; later benches must not reach it.</summary>
+        private static void Remove(ChipDataViewModel vm)
+        {
+            var notifier = DeviceNotifiers.Instance[DevType.SmartCard];
+            notifier.OnDeviceArrived -= (EventHandler<DeviceEvent>)Delegate.CreateDelegate(typeof(EventHandler<DeviceEvent>), vm, "notifier_OnDeviceArrived");
+            notifier.OnDeviceRemoved -= (EventHandler<DeviceEvent>)Delegate.CreateDelegate(typeof(EventHandler<DeviceEvent>), vm, "notifier_OnDeviceRemoved");
+            vm.OnRemoveView();
+        }
+
+        [Fact]
+        public async Task ChipReadingFollowsReaderAndCard()
+        {
+            NewBench("SmartCard | 072F | 90CC | Reader A | usb#a", "SmartCard | 072F | 90CC | Reader B | usb#b");
+            PutCard("Reader B", "readonly", "personal", "NewNid=1234567890\nNameEnglish=ABDUL KARIM\r\nDateOfBirth=1990-01-31\n");
+            PutCard("Reader B", "updateable", "address", "PresentAddress=House 1, Road 2, Dhaka");
+            PutCard("Reader B", "biometric", "fingers", "RightIndexFinger=" + Convert.ToBase64String(new byte[] { 1, 2, 3 }));
+            var vm = new ChipDataViewModel(new ChipView(), new CompositionContainer());
+            vm.RegisterCommands();
+
+            Assert.Equal(ReaderStatus.NO_READER_SAVED, await vm.PrepareViewModel());
+            RegistryUtility.WriteRegistryKey(RegistryConstants.DEVICES_PATH, RegistryConstants.SMARTCARD_KEY, "Reader C");
+            Assert.Equal(ReaderStatus.NO_READER, await vm.PrepareViewModel());
+            RegistryUtility.WriteRegistryKey(RegistryConstants.DEVICES_PATH, RegistryConstants.SMARTCARD_KEY, "Reader A");
+            Assert.Equal(ReaderStatus.NO_CARD, await vm.PrepareViewModel());
+            RegistryUtility.WriteRegistryKey(RegistryConstants.DEVICES_PATH, RegistryConstants.SMARTCARD_KEY, "Reader B");
+            Assert.Equal(ReaderStatus.SUCCESS, await vm.PrepareViewModel());
+            Assert.True(vm.IsShowReadonlyData);
+            Assert.Equal("1234567890", vm.ChipDetails.NewNid);
+            Assert.Equal(new DateTime(1990, 1, 31), vm.ChipDetails.DateOfBirth);
+
+            WaitFor(() => WcfDataCollector.Instance.ChipData == vm.ChipDetails && vm.ChipDetails.RightIndexFinger != null);
+            Assert.Equal("House 1, Road 2, Dhaka", vm.ChipDetails.PresentAddress);
+            Assert.True(CommandHelper.Instance["NextCommand"].CanExecute(null));
+            Assert.True(CommandHelper.Instance["ExportCommand"].CanExecute(null));
+            Remove(vm);
+        }
+
+        [Fact]
+        public async Task CardWithBadRecordsIsResetAndAskedForAgain()
+        {
+            NewBench("SmartCard | 072F | 90CC | Reader A | usb#a");
+            PutCard("Reader A", "readonly", "personal", "NewNid=1234567890\nDateOfBirth=31/01/1990");
+            RegistryUtility.WriteRegistryKey(RegistryConstants.DEVICES_PATH, RegistryConstants.SMARTCARD_KEY, "Reader A");
+            var vm = new ChipDataViewModel(new ChipView(), new CompositionContainer());
+
+            Assert.Equal(ReaderStatus.SUCCESS, await vm.PrepareViewModel());
+            Assert.Null(vm.ChipDetails.NewNid);
+            Assert.False(vm.IsShowReadonlyData);
+            Assert.Equal(T("PleaseInsertCardToReaderCorrectly"), vm.PopupMessage);
+            Remove(vm);
+        }
+
+        [Fact]
+        public void BarcodeScanFillsDataOrSaysWrongBarcode()
+        {
+            NewBench("Barcode | 0C2E | 0B61 | Scanner | usb#scanner");
+            var vm = new BarcodeDataViewModel(new BarcodeView());
+            vm.PrepareViewModel();
+            Assert.Equal(T("BarcodeNotConfigured"), vm.PopupMessage);
+            Assert.True(vm.IsDeviceConfigVisible);
+
+            var notified = false;
+            Mediator.Instance.RegisterHandler<bool>("NOTIFY_BC", b => notified = true);
+            RegistryUtility.WriteRegistryKey(RegistryConstants.DEVICES_PATH, RegistryConstants.BARCODE_KEY, "VID:0C2E;PID:0B61");
+            vm.PrepareViewModel();
+            Assert.Equal(T("PleaseReadBarcode"), vm.PopupMessage);
+
+            File.WriteAllText(Path.Combine(_bench, "barcode.txt"), "<nid>1234567890</nid><name>ABDUL KARIM</name><dob>1990-01-31</dob>");
+            WaitFor(() => vm.IsShowBarcodeData);
+            Assert.Equal("ABDUL KARIM", vm.BarcodeData.Name);
+            Assert.Equal("1234567890", WcfDataCollector.Instance.BarcodeData.NewNid);
+            Assert.True(notified);
+
+            File.WriteAllText(Path.Combine(_bench, "barcode.txt"), "https://example.org/not-a-card");
+            WaitFor(() => !vm.IsShowBarcodeData);
+            Assert.Equal(T("WrongBarcode"), vm.PopupMessage);
+            vm.OnRemoveView();
+        }
+
+        [Fact]
+        public void MrzReadFillsDataOrReportsTheFault()
+        {
+            NewBench("Mrz | 0403 | 6001 | MRZ reader | usb#mrz");
+            RegistryUtility.WriteRegistryKey(RegistryConstants.DEVICES_PATH, RegistryConstants.MRZ_KEY, "VID:0403;PID:6001");
+            var vm = new MRZDataViewModel(new MrzView());
+            vm.PrepareViewModel();
+            Assert.Equal(T("PleaseReadMRZ"), vm.PopupMessage);
+
+            File.WriteAllText(Path.Combine(_bench, "mrz.txt"), Td1);
+            WaitFor(() => vm.IsShowMrzData);
+            Assert.Equal("ABDUL RAHMAN KARIM", vm.MrzData.Name);
+            Assert.Equal("1234567890", vm.MrzData.Nid);
+            Assert.Equal("31/01/90", vm.MrzData.DateOfBirth);
+            Assert.Equal("31/01/30", vm.MrzData.DateOfExpiry);
+            Assert.Same(vm.MrzData, WcfDataCollector.Instance.MrzData);
+
+            File.WriteAllText(Path.Combine(_bench, "mrz.txt"), "NOT<AN<MRZ");
+            WaitFor(() => !vm.IsShowMrzData);
+            Assert.Equal(T("MRZParseError"), vm.PopupMessage);
+
+            File.WriteAllText(Path.Combine(_bench, "mrz.txt"), "");
+            WaitFor(() => vm.PopupMessage == T("ErrReading"));
+            vm.OnRemoveView();
+        }
+
+        [Fact]
+        public void MrzParserReadsTd1AndTd3()
+        {
+            var td3 = MrzParser.parse(Td3, true);
+            Assert.Equal("L898902C3", td3.DocumentNumber);
+            Assert.Equal("ERIKSSON", td3.Surname);
+            Assert.Equal("ANNA MARIA", td3.GivenNames);
+            Assert.Equal(MrzSex.Female, td3.Sex);
+            Assert.Equal(new[] { 12, 8, 74 }, new[] { td3.DateOfBirth.day, td3.DateOfBirth.month, td3.DateOfBirth.year });
+            Assert.Equal("UTO", td3.Nationality);
+            Assert.Equal(MrzSex.Male, MrzParser.parse(Td1, true).Sex);
+            // A wrong check digit only fails when check digits are validated.
+            Assert.Equal("L898902C3", MrzParser.parse(Td3.Replace("C36UTO", "C37UTO"), false).DocumentNumber);
+        }
+
+        [Theory]
+        [InlineData("P<UTOERIKSSON<<ANNA<MARIA<<<<<<<<<<<<<<<<<<<\nL898902C37UTO7408122F1204159ZE184226B<<<<<10")]
+        [InlineData("P<UTOERIKSSON<<ANNA<MARIA<<<<<<<<<<<<<<<<<<<\nL898902C36UTO7413128F1204159ZE184226B<<<<<10")]
+        [InlineData("P<UTOERIKSSON<<ANNA<MARIA<<<<<<<<<<<<<<<<<<<\nL898902C36UTO7408122Q1204159ZE184226B<<<<<10")]
+        [InlineData("P<UTOEriksson<<ANNA<MARIA<<<<<<<<<<<<<<<<<<<\nL898902C36UTO7408122F1204159ZE184226B<<<<<10")]
+        [InlineData("IDBGD123456789<07<<<<<<<<<<<<<\n9001310M3001318BGD<<<<<<<<<<<0")]
+        public void MalformedMrzIsRefused(string mrz)
+        {
+            Assert.Throws<MrzParseException>(() => MrzParser.parse(mrz, true));
+        }
+
+        [Fact]
+        public void ChipIsExportedAsTextJsonAndXml()
+        {
+            var chip = new Chip { NewNid = "1234567890", NameEnglish = "ABDUL KARIM", DateOfBirth = new DateTime(1990, 1, 31), Photo = new byte[] { 1, 2, 3 } };
+            var path = Path.Combine(Path.GetTempPath(), "nidv-export-" + Guid.NewGuid().ToString("N"));
+
+            DataExporter.ExportDataToText(chip, path + ".txt");
+            var text = File.ReadAllLines(path + ".txt");
+            Assert.Contains("NewNid: 1234567890", text);
+            Assert.Contains("DateOfBirth: 1990-01-31", text);
+            Assert.Contains("Photo: AQID", text);
+
+            DataExporter.ExportDataToJson(chip, path + ".json");
+            var json = JsonConvert.DeserializeObject<Chip>(File.ReadAllText(path + ".json"));
+            DataExporter.ExportDataToXml(chip, path + ".xml");
+            Chip xml;
+            using (var reader = new StreamReader(path + ".xml"))
+                xml = (Chip)new XmlSerializer(typeof(Chip)).Deserialize(reader);
+            foreach (var read in new[] { json, xml })
+            {
+                Assert.Equal(chip.NewNid, read.NewNid);
+                Assert.Equal(chip.NameEnglish, read.NameEnglish);
+                Assert.Equal(chip.DateOfBirth, read.DateOfBirth);
+                Assert.Equal(chip.Photo, read.Photo);
+            }
+        }
+    }
+}
