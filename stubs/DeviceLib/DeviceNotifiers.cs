@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 
 namespace DeviceLib
 {
@@ -71,11 +72,15 @@ namespace DeviceLib
         }
     }
 
+    /// <summary>
+    /// Like the system's device-change messages, which reach the window's thread, each handler is
+    /// called on the synchronization context it was added from (directly when there was none).
+    /// </summary>
     public class DeviceNotifier
     {
         private readonly DeviceNotifiers _owner;
-        private EventHandler<DeviceEvent> _arrived;
-        private EventHandler<DeviceEvent> _removed;
+        private readonly List<KeyValuePair<EventHandler<DeviceEvent>, SynchronizationContext>> _arrived = new List<KeyValuePair<EventHandler<DeviceEvent>, SynchronizationContext>>();
+        private readonly List<KeyValuePair<EventHandler<DeviceEvent>, SynchronizationContext>> _removed = new List<KeyValuePair<EventHandler<DeviceEvent>, SynchronizationContext>>();
 
         internal DeviceNotifier(DeviceNotifiers owner)
         {
@@ -84,33 +89,67 @@ namespace DeviceLib
 
         public event EventHandler<DeviceEvent> OnDeviceArrived
         {
-            add { _arrived += value; _owner.Watch(); }
-            remove { _arrived -= value; _owner.Watch(); }
+            add { Subscribe(_arrived, value); }
+            remove { Unsubscribe(_arrived, value); }
         }
 
         public event EventHandler<DeviceEvent> OnDeviceRemoved
         {
-            add { _removed += value; _owner.Watch(); }
-            remove { _removed -= value; _owner.Watch(); }
+            add { Subscribe(_removed, value); }
+            remove { Unsubscribe(_removed, value); }
         }
 
         internal bool HasHandlers
         {
-            get { return _arrived != null || _removed != null; }
+            get { lock (_owner) { return _arrived.Count > 0 || _removed.Count > 0; } }
+        }
+
+        private void Subscribe(List<KeyValuePair<EventHandler<DeviceEvent>, SynchronizationContext>> handlers, EventHandler<DeviceEvent> handler)
+        {
+            lock (_owner)
+            {
+                handlers.Add(new KeyValuePair<EventHandler<DeviceEvent>, SynchronizationContext>(handler, SynchronizationContext.Current));
+            }
+            _owner.Watch();
+        }
+
+        private void Unsubscribe(List<KeyValuePair<EventHandler<DeviceEvent>, SynchronizationContext>> handlers, EventHandler<DeviceEvent> handler)
+        {
+            lock (_owner)
+            {
+                int index = handlers.FindLastIndex(h => h.Key == handler);
+                if (index >= 0)
+                {
+                    handlers.RemoveAt(index);
+                }
+            }
+            _owner.Watch();
         }
 
         internal void Raise(bool arrived, BenchDevice device)
         {
-            EventHandler<DeviceEvent> handler = arrived ? _arrived : _removed;
-            if (handler != null)
+            var e = new DeviceEvent
             {
-                handler(this, new DeviceEvent
+                Guid = Bench.GuidOf(device.Type),
+                DevicePath = device.Info.DevicePath,
+                Vid = device.Info.Vid,
+                Pid = device.Info.Pid
+            };
+            List<KeyValuePair<EventHandler<DeviceEvent>, SynchronizationContext>> handlers;
+            lock (_owner)
+            {
+                handlers = (arrived ? _arrived : _removed).ToList();
+            }
+            foreach (var handler in handlers)
+            {
+                if (handler.Value == null)
                 {
-                    Guid = Bench.GuidOf(device.Type),
-                    DevicePath = device.Info.DevicePath,
-                    Vid = device.Info.Vid,
-                    Pid = device.Info.Pid
-                });
+                    handler.Key(this, e);
+                }
+                else
+                {
+                    handler.Value.Post(state => handler.Key(this, e), null);
+                }
             }
         }
     }

@@ -26,7 +26,7 @@ using Xunit;
 
 namespace NIDV.Tests
 {
-    public class ReadingTests : TestBase
+    public class ReadingTests : TestBase, IDisposable
     {
         private class ChipView : IChipDataView { public IViewModel ViewModel { get; set; } }
         private class BarcodeView : IBarcodeDataView { public IViewModel ViewModel { get; set; } }
@@ -37,12 +37,17 @@ namespace NIDV.Tests
         // The TD3 sample of ICAO 9303 part 4.
         private const string Td3 = "P<UTOERIKSSON<<ANNA<MARIA<<<<<<<<<<<<<<<<<<<\r\nL898902C36UTO7408122F1204159ZE184226B<<<<<10";
 
-        private string _bench;
+        private readonly string _bench = Path.Combine(Path.GetTempPath(), "nidv-bench-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            if (Directory.Exists(_bench))
+                Directory.Delete(_bench, true);
+        }
 
         /// <summary>A fresh bench with these devices.txt lines; device singletons start afresh on it.</summary>
         private void NewBench(params string[] devices)
         {
-            _bench = Path.Combine(Path.GetTempPath(), "nidv-bench-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(_bench);
             File.WriteAllLines(Path.Combine(_bench, "devices.txt"), devices);
             Environment.SetEnvironmentVariable("NIDV_DEVICE_BENCH", _bench);
@@ -205,7 +210,7 @@ namespace NIDV.Tests
         public void ChipIsExportedAsTextJsonAndXml()
         {
             var chip = new Chip { NewNid = "1234567890", NameEnglish = "ABDUL KARIM", DateOfBirth = new DateTime(1990, 1, 31), Photo = new byte[] { 1, 2, 3 } };
-            var path = Path.Combine(Path.GetTempPath(), "nidv-export-" + Guid.NewGuid().ToString("N"));
+            var path = Path.Combine(Directory.CreateDirectory(_bench).FullName, "export");
 
             DataExporter.ExportDataToText(chip, path + ".txt");
             var text = File.ReadAllLines(path + ".txt");

@@ -55,24 +55,23 @@ namespace NIDV.Tests
             return RegistryUtility.ReadRegistryKey(RegistryConstants.KEY_PATH, name);
         }
 
-        private static TcpListener Listen()
+        /// <summary>
+        /// Listens on a port the system hands out; stopped at once, it leaves that port free.
+        /// </summary>
+        private static TcpListener Listen(out int port)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
+            port = ((IPEndPoint)listener.LocalEndpoint).Port;
             return listener;
-        }
-
-        private static int PortOf(TcpListener listener)
-        {
-            return ((IPEndPoint)listener.LocalEndpoint).Port;
         }
 
         [Fact]
         public void StartedServiceServesCollectorDataUntilStopped()
         {
-            var probe = Listen();
-            probe.Stop();
-            _vm.Port = PortOf(probe);
+            int port;
+            Listen(out port).Stop();
+            _vm.Port = port;
             Switch(true);
 
             Assert.True(_vm.IsServiceEnabled && _vm.IsPortReadonly);
@@ -105,16 +104,16 @@ namespace NIDV.Tests
         [Fact]
         public void StartingOnTakenPortStopsServiceAndTellsShell()
         {
-            var probe = Listen();
-            probe.Stop();
-            _vm.Port = PortOf(probe);
+            int freePort, takenPort;
+            Listen(out freePort).Stop();
+            _vm.Port = freePort;
             Switch(true);
             string message = null;
             Mediator.Instance.RegisterHandler<string>("NOTIFY_SHOW_MSG", msg => message = msg);
-            var taken = Listen();
+            var taken = Listen(out takenPort);
             try
             {
-                _vm.Port = PortOf(taken);
+                _vm.Port = takenPort;
                 Switch(true);
             }
             finally
@@ -124,9 +123,9 @@ namespace NIDV.Tests
 
             Assert.False(_vm.IsServiceEnabled);
             Assert.Equal(RegistryConstants.SERVICE_DISABLED, Convert.ToByte(Saved(RegistryConstants.SERVICE_STATUS)));
-            Assert.Equal(PortOf(probe), Convert.ToInt32(Saved(RegistryConstants.SERVICE_PORT)));
-            Assert.Equal(String.Format(TranslationManager.Instance.Translate("PortNotAvailable"), _vm.Port), message);
-            Assert.Contains(_vm.Port.ToString(), message);
+            Assert.Equal(freePort, Convert.ToInt32(Saved(RegistryConstants.SERVICE_PORT)));
+            Assert.Equal(String.Format(TranslationManager.Instance.Translate("PortNotAvailable"), takenPort), message);
+            Assert.Contains(takenPort.ToString(), message);
         }
 
         [Fact]
