@@ -1,5 +1,4 @@
 // Stand-in for the maker's TigerApp.Model library (not available): the data a card's barcode carries.
-using System.Runtime.CompilerServices;
 using TigerApp.ShellService.MVVM;
 
 namespace TigerApp.Model
@@ -25,12 +24,6 @@ namespace TigerApp.Model
             Pin = null;
             Name = null;
             DateOfBirth = null;
-        }
-
-        private void Set(ref string field, string value, [CallerMemberName] string name = null)
-        {
-            field = value;
-            OnPropertyChanged(name);
         }
     }
 }

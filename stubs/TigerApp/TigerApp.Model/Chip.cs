@@ -1,7 +1,6 @@
 // Stand-in for the maker's TigerApp.Model library (not available): the card data that the chip records give.
 using System;
 using System.Globalization;
-using System.Runtime.CompilerServices;
 using TigerApp.ShellService.MVVM;
 
 namespace TigerApp.Model
@@ -75,12 +74,6 @@ namespace TigerApp.Model
         private static string Format(DateTime? date)
         {
             return date.HasValue ? date.Value.ToString("dd MMMM yyyy", CultureInfo.CurrentUICulture) : string.Empty;
-        }
-
-        private void Set<T>(ref T field, T value, [CallerMemberName] string name = null)
-        {
-            field = value;
-            OnPropertyChanged(name);
         }
     }
 }

@@ -1,5 +1,4 @@
 // Stand-in for the maker's TigerApp.Model library (not available): the data read from a card's MRZ.
-using System.Runtime.CompilerServices;
 using TigerApp.ShellService.MVVM;
 
 namespace TigerApp.Model
@@ -17,11 +16,5 @@ namespace TigerApp.Model
         public string DateOfBirth { get { return _dateOfBirth; } set { Set(ref _dateOfBirth, value); } }
         public string DateOfExpiry { get { return _dateOfExpiry; } set { Set(ref _dateOfExpiry, value); } }
         public string Nationality { get { return _nationality; } set { Set(ref _nationality, value); } }
-
-        private void Set(ref string field, string value, [CallerMemberName] string name = null)
-        {
-            field = value;
-            OnPropertyChanged(name);
-        }
     }
 }

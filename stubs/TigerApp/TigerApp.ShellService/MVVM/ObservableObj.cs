@@ -2,6 +2,7 @@
 using System;
 using System.ComponentModel;
 using System.Linq.Expressions;
+using System.Runtime.CompilerServices;
 
 namespace TigerApp.ShellService.MVVM
 {
@@ -15,6 +16,15 @@ namespace TigerApp.ShellService.MVVM
         protected void OnPropertyChanged<T>(Expression<Func<T>> property)
         {
             OnPropertyChanged(((MemberExpression)property.Body).Member.Name);
+        }
+
+        /// <summary>
+        /// Stores the value and raises PropertyChanged for the calling property.
+        /// </summary>
+        protected void Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+        {
+            field = value;
+            OnPropertyChanged(propertyName);
         }
 
         protected void OnPropertyChanged(string propertyName)

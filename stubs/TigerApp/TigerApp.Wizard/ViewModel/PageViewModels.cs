@@ -2,7 +2,6 @@
 // with a View showing its properties.
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -23,12 +22,6 @@ namespace TigerApp.Wizard.ViewModel
         }
 
         protected abstract UserControl CreateView();
-
-        protected void Set<T>(ref T field, T value, [CallerMemberName] string name = null)
-        {
-            field = value;
-            OnPropertyChanged(name);
-        }
 
         /// <summary>
         /// The parts stacked from the top, the last one taking the rest of the page.
