@@ -143,7 +143,9 @@ namespace DeviceLib
             }
             catch (Exception)
             {
-                // A file being written or a failing handler: the next tick tries again.
+                // A file being written or a failing handler ends this tick only. A bench file that could not be
+                // read stays and is read again on the next tick; a scan or MRZ read already taken (and deleted),
+                // or a device or card change already noted, is not raised again.
             }
             finally
             {

@@ -13,7 +13,7 @@ namespace DeviceLib
         SmartCard,
         [Description("{4D1E55B2-F16F-11CF-88CB-001111000030}")]
         Barcode,
-        [Description("{86E0D1E0-8089-11D0-9CE4-00A0C911B0A0}")]
+        [Description("{86E0D1E0-8089-11D0-9CE4-08003E301F73}")]
         Mrz
     }
 

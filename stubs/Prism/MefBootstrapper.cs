@@ -13,8 +13,6 @@ namespace Prism.Mef
 
         protected CompositionContainer Container { get; set; }
 
-        protected DependencyObject Shell { get; set; }
-
         public void Run()
         {
             Run(true);
@@ -26,7 +24,7 @@ namespace Prism.Mef
             ConfigureAggregateCatalog();
             Container = new CompositionContainer(AggregateCatalog);
             ConfigureContainer();
-            Shell = CreateShell();
+            CreateShell();
         }
 
         protected virtual void ConfigureAggregateCatalog()

@@ -34,8 +34,6 @@ namespace NIDV.Tests
 
         // TD1 of NID 1234567890 (longer than 9: goes on in the optional data), born 31/01/90, expires 31/01/30.
         private const string Td1 = "IDBGD123456789<07<<<<<<<<<<<<<\n9001310M3001318BGD<<<<<<<<<<<0\nKARIM<<ABDUL<RAHMAN<<<<<<<<<<<";
-        // The TD3 sample of ICAO 9303 part 4.
-        private const string Td3 = "P<UTOERIKSSON<<ANNA<MARIA<<<<<<<<<<<<<<<<<<<\r\nL898902C36UTO7408122F1204159ZE184226B<<<<<10";
 
         private readonly string _bench = Path.Combine(Path.GetTempPath(), "nidv-bench-" + Guid.NewGuid().ToString("N"));
 
@@ -181,25 +179,20 @@ namespace NIDV.Tests
         }
 
         [Fact]
-        public void MrzParserReadsTd1AndTd3()
+        public void MrzParserReadsTd1()
         {
-            var td3 = MrzParser.parse(Td3, true);
-            Assert.Equal("L898902C3", td3.DocumentNumber);
-            Assert.Equal("ERIKSSON", td3.Surname);
-            Assert.Equal("ANNA MARIA", td3.GivenNames);
-            Assert.Equal(MrzSex.Female, td3.Sex);
-            Assert.Equal(new[] { 12, 8, 74 }, new[] { td3.DateOfBirth.day, td3.DateOfBirth.month, td3.DateOfBirth.year });
-            Assert.Equal("UTO", td3.Nationality);
-            Assert.Equal(MrzSex.Male, MrzParser.parse(Td1, true).Sex);
+            var td1 = MrzParser.parse(Td1.Replace("\n", "\r\n"), true);
+            Assert.Equal(MrzSex.Male, td1.Sex);
+            Assert.Equal("BGD", td1.Nationality);
             // A wrong check digit only fails when check digits are validated.
-            Assert.Equal("L898902C3", MrzParser.parse(Td3.Replace("C36UTO", "C37UTO"), false).DocumentNumber);
+            Assert.Equal("1234567890", MrzParser.parse(Td1.Replace("9001310M", "9001311M"), false).DocumentNumber);
         }
 
         [Theory]
-        [InlineData("P<UTOERIKSSON<<ANNA<MARIA<<<<<<<<<<<<<<<<<<<\nL898902C37UTO7408122F1204159ZE184226B<<<<<10")]
-        [InlineData("P<UTOERIKSSON<<ANNA<MARIA<<<<<<<<<<<<<<<<<<<\nL898902C36UTO7413128F1204159ZE184226B<<<<<10")]
-        [InlineData("P<UTOERIKSSON<<ANNA<MARIA<<<<<<<<<<<<<<<<<<<\nL898902C36UTO7408122Q1204159ZE184226B<<<<<10")]
-        [InlineData("P<UTOEriksson<<ANNA<MARIA<<<<<<<<<<<<<<<<<<<\nL898902C36UTO7408122F1204159ZE184226B<<<<<10")]
+        [InlineData("IDBGD123456789<07<<<<<<<<<<<<<\n9001311M3001318BGD<<<<<<<<<<<0\nKARIM<<ABDUL<RAHMAN<<<<<<<<<<<")]
+        [InlineData("IDBGD123456789<07<<<<<<<<<<<<<\n9013315M3001318BGD<<<<<<<<<<<8\nKARIM<<ABDUL<RAHMAN<<<<<<<<<<<")]
+        [InlineData("IDBGD123456789<07<<<<<<<<<<<<<\n9001310Q3001318BGD<<<<<<<<<<<0\nKARIM<<ABDUL<RAHMAN<<<<<<<<<<<")]
+        [InlineData("IDBGD123456789<07<<<<<<<<<<<<<\n9001310M3001318BGD<<<<<<<<<<<0\nKarim<<ABDUL<RAHMAN<<<<<<<<<<<")]
         [InlineData("IDBGD123456789<07<<<<<<<<<<<<<\n9001310M3001318BGD<<<<<<<<<<<0")]
         public void MalformedMrzIsRefused(string mrz)
         {

@@ -57,7 +57,10 @@ namespace TigerApp.BarcodeScanner
         {
             DisposeAllBarcodeDevs();
             _connected = IsDeviceConnected;
-            OnBarcodeConnected?.Invoke(_connected);
+            if (OnBarcodeConnected != null)
+            {
+                OnBarcodeConnected(_connected);
+            }
             if (SelectedDevice != null)
             {
                 _poller = new BenchPoller(Watch);
@@ -82,13 +85,22 @@ namespace TigerApp.BarcodeScanner
             if (connected != _connected)
             {
                 _connected = connected;
-                OnBarcodeConnected?.Invoke(connected);
+                if (OnBarcodeConnected != null)
+                {
+                    OnBarcodeConnected(connected);
+                }
             }
             string scan = connected ? Bench.Take("barcode.txt") : null;
             if (scan != null)
             {
-                OnBarcodeReadStarted?.Invoke(true);
-                OnBarcodeDataReceived?.Invoke(scan.TrimEnd('\r', '\n'));
+                if (OnBarcodeReadStarted != null)
+                {
+                    OnBarcodeReadStarted(true);
+                }
+                if (OnBarcodeDataReceived != null)
+                {
+                    OnBarcodeDataReceived(scan.TrimEnd('\r', '\n'));
+                }
             }
         }
     }

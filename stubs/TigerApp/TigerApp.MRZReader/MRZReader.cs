@@ -69,7 +69,10 @@ namespace TigerApp.MRZReader
                 _poller.Dispose();
             }
             _connected = IsDeviceConnected;
-            OnMrzDeviceConnected?.Invoke(_connected);
+            if (OnMrzDeviceConnected != null)
+            {
+                OnMrzDeviceConnected(_connected);
+            }
             _poller = new BenchPoller(Watch);
         }
 
@@ -79,13 +82,19 @@ namespace TigerApp.MRZReader
             if (connected != _connected)
             {
                 _connected = connected;
-                OnMrzDeviceConnected?.Invoke(connected);
+                if (OnMrzDeviceConnected != null)
+                {
+                    OnMrzDeviceConnected(connected);
+                }
             }
             string text = connected ? Bench.Take("mrz.txt") : null;
             if (text != null)
             {
                 text = text.Trim();
-                OnReadMRZEvent?.Invoke(new MrzResponse { Status = text.Length > 0, MRZData = text });
+                if (OnReadMRZEvent != null)
+                {
+                    OnReadMRZEvent(new MrzResponse { Status = text.Length > 0, MRZData = text });
+                }
             }
         }
     }

@@ -32,13 +32,13 @@ namespace TigerApp.Model
         public DateTime? DateOfBirth
         {
             get { return _dateOfBirth; }
-            set { Set(ref _dateOfBirth, value); OnPropertyChanged(nameof(DateOfBirthText)); }
+            set { Set(ref _dateOfBirth, value); OnPropertyChanged(() => DateOfBirthText); }
         }
 
         public DateTime? IssueDate
         {
             get { return _issueDate; }
-            set { Set(ref _issueDate, value); OnPropertyChanged(nameof(IssueDateText)); }
+            set { Set(ref _issueDate, value); OnPropertyChanged(() => IssueDateText); }
         }
 
         /// <summary>JPEG photo of the card holder.</summary>
@@ -67,8 +67,8 @@ namespace TigerApp.Model
         /// <summary>Raises the culture-formatted properties again, e.g. after a language change.</summary>
         public void RefreshFormattedProperty()
         {
-            OnPropertyChanged(nameof(DateOfBirthText));
-            OnPropertyChanged(nameof(IssueDateText));
+            OnPropertyChanged(() => DateOfBirthText);
+            OnPropertyChanged(() => IssueDateText);
         }
 
         private static string Format(DateTime? date)

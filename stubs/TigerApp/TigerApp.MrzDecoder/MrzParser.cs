@@ -14,7 +14,7 @@ namespace TigerApp.MrzDecoder.core
     }
 
     /// <summary>
-    /// Parses the ICAO 9303 TD1 (ID card, 3 lines of 30) and TD3 (passport, 2 lines of 44) layouts.
+    /// Parses the ICAO 9303 TD1 layout (ID card, 3 lines of 30).
     /// </summary>
     public static class MrzParser
     {
@@ -27,9 +27,7 @@ namespace TigerApp.MrzDecoder.core
                 throw new MrzParseException("The MRZ holds characters other than A-Z, 0-9 and '<'.");
             if (lines.Length == 3 && lines.All(l => l.Length == 30))
                 return ParseTd1(lines, validateCheckDigits);
-            if (lines.Length == 2 && lines.All(l => l.Length == 44))
-                return ParseTd3(lines, validateCheckDigits);
-            throw new MrzParseException("The MRZ is neither 3 lines of 30 nor 2 lines of 44 characters.");
+            throw new MrzParseException("The MRZ is not 3 lines of 30 characters.");
         }
 
         private static MrzRecord ParseTd1(string[] l, bool validate)
@@ -57,31 +55,17 @@ namespace TigerApp.MrzDecoder.core
             return record;
         }
 
-        private static MrzRecord ParseTd3(string[] l, bool validate)
-        {
-            if (validate)
-            {
-                Check(l[1].Substring(0, 9), l[1][9], "document number");
-                Check(l[1].Substring(13, 6), l[1][19], "date of birth");
-                Check(l[1].Substring(21, 6), l[1][27], "date of expiry");
-                Check(l[1].Substring(28, 14), l[1][42], "personal number");
-                Check(l[1].Substring(0, 10) + l[1].Substring(13, 7) + l[1].Substring(21, 22), l[1][43], "composite");
-            }
-            var record = Record(l[1].Substring(0, 9), l[1].Substring(10, 3), l[1].Substring(13, 6), l[1][20], l[1].Substring(21, 6));
-            SetNames(record, l[0].Substring(5));
-            return record;
-        }
-
         private static MrzRecord Record(string number, string nationality, string birth, char sex, string expiry)
         {
+            if (sex != 'M' && sex != 'F' && sex != '<' && sex != 'X')
+                throw new MrzParseException("Bad sex '" + sex + "'.");
             return new MrzRecord
             {
                 DocumentNumber = number.TrimEnd('<'),
                 Nationality = nationality.TrimEnd('<'),
                 DateOfBirth = ParseDate(birth),
                 ExpirationDate = ParseDate(expiry),
-                Sex = sex == 'M' ? MrzSex.Male : sex == 'F' ? MrzSex.Female : sex == '<' || sex == 'X'
-                    ? MrzSex.Unspecified : throw new MrzParseException("Bad sex '" + sex + "'.")
+                Sex = sex == 'M' ? MrzSex.Male : sex == 'F' ? MrzSex.Female : MrzSex.Unspecified
             };
         }
 

@@ -36,7 +36,7 @@ namespace TigerApp.SmartCardHandler
                             return false;
                         var value = ParseValue(property.PropertyType, line.Substring(at + 1).Trim());
                         values.Add(new KeyValuePair<PropertyInfo, object>(property, value));
-                        hasNid |= property.Name == nameof(Chip.NewNid) && !string.IsNullOrEmpty((string)value);
+                        hasNid |= property.Name == "NewNid" && !string.IsNullOrEmpty((string)value);
                     }
                 }
             }

@@ -1,4 +1,5 @@
-// Stand-in for the maker's TigerApp.Localization library (not available).
+// Stand-in for the maker's TigerApp.Localization library (not available): one language the program offers,
+// checked when it is the chosen one.
 using System.ComponentModel;
 
 namespace TigerApp.Localization.Contracts

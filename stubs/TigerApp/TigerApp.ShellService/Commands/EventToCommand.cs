@@ -1,6 +1,5 @@
 // Stand-in for the maker's TigerApp.ShellService library (not available): sends a button's click to a
 // command together with the button's parameter, as the language views use it.
-using System;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
@@ -9,10 +8,6 @@ namespace TigerApp.ShellService.Commands
 {
     public class EventToCommandArgs
     {
-        public object Sender { get; set; }
-
-        public EventArgs EventArgs { get; set; }
-
         public object CommandParameter { get; set; }
     }
 
@@ -60,7 +55,7 @@ namespace TigerApp.ShellService.Commands
             var command = GetCommand(element);
             if (command != null)
             {
-                command.Execute(new EventToCommandArgs { Sender = sender, EventArgs = e, CommandParameter = GetCommandParameter(element) });
+                command.Execute(new EventToCommandArgs { CommandParameter = GetCommandParameter(element) });
             }
         }
     }

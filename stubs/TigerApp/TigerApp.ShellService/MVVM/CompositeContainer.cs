@@ -1,4 +1,5 @@
-// Stand-in for the maker's TigerApp.ShellService library (not available).
+// Stand-in for the maker's TigerApp.ShellService library (not available): gets an exported part from the MEF
+// container.
 using System.ComponentModel.Composition.Hosting;
 
 namespace TigerApp.ShellService.MVVM

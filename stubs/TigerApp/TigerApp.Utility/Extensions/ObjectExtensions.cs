@@ -1,4 +1,5 @@
-// Stand-in for the maker's TigerApp.Utility library (not available).
+// Stand-in for the maker's TigerApp.Utility library (not available): an enum value's description and an
+// object's properties by name.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,4 +1,4 @@
-// Stand-in for the maker's TigerApp.Utility library (not available).
+// Stand-in for the maker's TigerApp.Utility library (not available): restarts the program as administrator.
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -22,7 +22,11 @@ namespace TigerApp.Utility.Utils
                 }
                 Process.Start(new ProcessStartInfo(new Uri(codeBase).LocalPath) { UseShellExecute = true, Verb = "runas" });
             }
-            catch (Exception ex) when (ex is Win32Exception || ex is PlatformNotSupportedException)
+            catch (Win32Exception)
+            {
+                return;
+            }
+            catch (PlatformNotSupportedException)
             {
                 return;
             }
