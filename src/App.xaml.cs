@@ -43,8 +43,9 @@ namespace NIDV
 
         void Dispatcher_UnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
-            // Every exception reaching the dispatcher is marked handled, so the UI thread keeps
-            // running instead of ending the application.
+            // Every exception reaching the dispatcher is logged and marked handled, so the UI
+            // thread keeps running instead of ending the application.
+            Log.Error("Unhandled exception on the UI thread.", e.Exception, "Dispatcher_UnhandledException");
             e.Handled = true;
         }
 

@@ -91,7 +91,7 @@ namespace NIDV
         /// </summary>
         void Instance_OnWizardClosed(object sender, EventArgs e)
         {
-            NIDV.Manager.SetupManager.Instance.OnSetupDone -= Instance_OnWizardClosed;
+            NIDV.Manager.SetupManager.Instance.OnWizardClosed -= Instance_OnWizardClosed;
             NIDV.Manager.SetupManager.Instance.OnSetupDone -= Instance_OnSetupDone;
 
             NIDV.Manager.SetupManager.Close();
@@ -105,7 +105,7 @@ namespace NIDV
         /// </summary>
         private async void Instance_OnSetupDone(object sender, EventArgs e)
         {
-            NIDV.Manager.SetupManager.Instance.OnSetupDone -= Instance_OnWizardClosed;
+            NIDV.Manager.SetupManager.Instance.OnWizardClosed -= Instance_OnWizardClosed;
             NIDV.Manager.SetupManager.Instance.OnSetupDone -= Instance_OnSetupDone;
             NIDV.Manager.SetupManager.Close();
 

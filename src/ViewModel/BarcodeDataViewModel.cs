@@ -242,7 +242,9 @@ namespace NIDV.ViewModel
                         };
 
                     // Device and handlers are set before the reset, so any event the reset raises
-                    // is handled here.
+                    // is handled here. Detaching first keeps one subscription when this runs again.
+                    TigerApp.BarcodeScanner.BarcodeScanner.Instance.OnBarcodeDataReceived -= ScannerOnBarcodeDataReceived;
+                    TigerApp.BarcodeScanner.BarcodeScanner.Instance.OnBarcodeConnected -= Instance_OnBarcodeConnected;
                     TigerApp.BarcodeScanner.BarcodeScanner.Instance.OnBarcodeDataReceived += ScannerOnBarcodeDataReceived;
                     TigerApp.BarcodeScanner.BarcodeScanner.Instance.OnBarcodeConnected += Instance_OnBarcodeConnected;
                     TigerApp.BarcodeScanner.BarcodeScanner.Instance.ResetBarcodeDevs();

@@ -442,8 +442,9 @@ namespace NIDV.ViewModel
                 });
                 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.Error("There was an error when read readonly data.", ex);
             }
             finally
             {
@@ -455,9 +456,9 @@ namespace NIDV.ViewModel
         // Reading updateable data records and then the readonly biometric records.
         private async void ReadUpdateableRecords()
         {
-            // This waits synchronously on the semaphore shared with ReadReadonlyRecords. In
-            // PrepareViewModel that semaphore has already been released before this runs.
-            _semaphoreLock.Wait();
+            // This waits asynchronously on the semaphore shared with ReadReadonlyRecords, so an
+            // overlapping read holding it can finish on the UI thread.
+            await _semaphoreLock.WaitAsync();
             try
             {
                 var chipRecords = new Dictionary<string, byte[]>();
@@ -495,7 +496,10 @@ namespace NIDV.ViewModel
                 if (bioDataVerified)
                 {
                     CommandHelper.Instance.EnableCommand("RefreshCommand");
-                    CommandHelper.Instance.EnableCommand("ExportCommand");
+                    if (!IsOtherControlLoaded)
+                    {
+                        CommandHelper.Instance.EnableCommand("ExportCommand");
+                    }
                     Mediator.Instance.NotifyColleagues("NOTIFY_SERVICE_URI", true);
                 }
                 else
@@ -532,9 +536,9 @@ namespace NIDV.ViewModel
         /// started from this handler.
         /// </summary>
         private void Instance_OnCardInserted(object sender, EventArgs e) {
+            if (alreadyReading == true) return;
             try
             {
-                if (alreadyReading == true) return;
                 alreadyReading = true;
                 DisableCommands();
                 ChipDetails.Clear();
@@ -551,8 +555,8 @@ namespace NIDV.ViewModel
             }
             finally
             {
-                // This always resets, including when the handler returned early because another
-                // read set the flag.
+                // Reached only when this handler set the flag; an early return leaves the other
+                // read's flag alone.
                 alreadyReading = false;
             }
         }
@@ -657,8 +661,11 @@ namespace NIDV.ViewModel
 
         public override void OnRemoveView()
         {
-            // Card events are detached before Close so that this disposed view model no longer
-            // handles them.
+            // Device and card events are detached before Close so that this disposed view model
+            // no longer handles them.
+            var notifier = DeviceNotifiers.Instance[DevType.SmartCard];
+            notifier.OnDeviceArrived -= notifier_OnDeviceArrived;
+            notifier.OnDeviceRemoved -= notifier_OnDeviceRemoved;
             SmartCardUtils.Instance.OnCardInserted -= Instance_OnCardInserted;
             SmartCardUtils.Instance.OnCardRemoved -= Instance_OnCardRemoved;
             SmartCardUtils.Close();

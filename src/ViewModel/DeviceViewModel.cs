@@ -384,9 +384,13 @@ namespace NIDV.ViewModel
         private async void ReadyDeviceToTest()
         {
             // This runs on every assignment of SelectedDevice, so choosing a device also
-            // overwrites its registry entry and opens its test screen. _selectedDevice must be
-            // non-null when it gets here.
+            // overwrites its registry entry and opens its test screen. A cleared selection only
+            // clears the details.
             DevDetailsDictionary.Clear();
+            if (_selectedDevice == null)
+            {
+                return;
+            }
             DevDetailsDictionary.AddRange(_selectedDevice.ToDictionary());
             SaveDeviceToRegistry(SelectedDevice);
             switch (DeviceType)
@@ -536,24 +540,28 @@ namespace NIDV.ViewModel
                     // and the list is rebuilt from scratch rather than patched.
                     SmartCardUtils.Close();
                     SmartCardUtils.Instance.Initialize();
-                    DeviceCollection.Clear();
-                    string[] readerList = SmartCardUtils.Instance.ReaderList;
-                    if (readerList != null && readerList.Length > 0)
+                    // Changed under the lock registered for the bound list.
+                    lock (_devLock)
                     {
-                        DeviceCollection.AddRange(readerList.Select(r =>
-                                        new DeviceInfo
-                                        {
-                                            Description = r
-                                        }));
+                        DeviceCollection.Clear();
+                        string[] readerList = SmartCardUtils.Instance.ReaderList;
+                        if (readerList != null && readerList.Length > 0)
+                        {
+                            DeviceCollection.AddRange(readerList.Select(r =>
+                                            new DeviceInfo
+                                            {
+                                                Description = r
+                                            }));
+                        }
                     }
-                    // Returning inside try still runs finally, so the semaphore is released. The
-                    // smart card path never reaches the VID/PID lookup below unless an exception
-                    // is caught.
+                    // Returning inside try or catch still runs finally, so the semaphore is
+                    // released. The smart card path never reaches the VID/PID lookup below.
                     return;
                 }
                 catch (Exception ex)
                 {
                     Log.Error("There was an error when handle remove smart card event!", ex, "RemoveDevice");
+                    return;
                 }
                 finally
                 {
@@ -594,20 +602,24 @@ namespace NIDV.ViewModel
                     switch (DeviceType)
                     {
                         case DevType.Barcode:
-                            await BarcodeScannerArrived(devInfo);
+                            if (!await BarcodeScannerArrived(devInfo))
+                            {
+                                return;
+                            }
                             break;
                         case DevType.Mrz:
                             await MrzReaderArrived(devInfo);
                             break;
                         case DevType.SmartCard:
+                            // New readers are listed by name in SmartCardReaderArrived.
                             await SmartCardReaderArrived(devInfo);
-                            break;
+                            return;
                         default:
                             break;
                     }
                     // The arrived device is added to the list on the UI thread after the
-                    // type-specific check. This happens even when that check returned early or
-                    // marked the check failed.
+                    // type-specific check, also when that check marked it failed. A barcode
+                    // scanner that the check refused is not listed.
                     await ViewDispatcher.BeginInvoke((Action)(() =>
                     {
                         DeviceCollection.Add(devInfo);
@@ -649,10 +661,13 @@ namespace NIDV.ViewModel
                             .ToList();
                         if (newDevList != null && newDevList.Count > 0)
                         {
-                            DeviceCollection.AddRange(newDevList.Select(r => new DeviceInfo
+                            lock (_devLock)
                             {
-                                Description = r
-                            }));
+                                DeviceCollection.AddRange(newDevList.Select(r => new DeviceInfo
+                                {
+                                    Description = r
+                                }));
+                            }
                             // Assigning SelectedDevice runs ReadyDeviceToTest. The registry write
                             // and the start of the test therefore happen while the semaphore is
                             // still held.
@@ -682,18 +697,19 @@ namespace NIDV.ViewModel
         /// Check if a Barcode scanner is attached
         /// </summary>
         /// <param name="devInfo"></param>
-        private async Task BarcodeScannerArrived(DeviceInfo devInfo)
+        /// <returns>False when the scanner is refused and not to be listed.</returns>
+        private async Task<bool> BarcodeScannerArrived(DeviceInfo devInfo)
         {
             // Same product name rule as InitializeBarcodeScanners; such devices are not checked.
             if (devInfo.ProductName.Equals("REM", StringComparison.OrdinalIgnoreCase))
             {
-                return;
+                return false;
             }
             
             // Try to open it.
             if (!HidDeviceManager.OpenDevice(devInfo.DevicePath))
             {
-                return;
+                return false;
             }
             
             DeviceInfo duplicateDevice = SelectedDevice;
@@ -712,6 +728,7 @@ namespace NIDV.ViewModel
                     DevCheckStatus.Status = false;
                 
             }
+            return true;
         }
 
         private async Task MrzReaderArrived(DeviceInfo devInfo)

@@ -173,7 +173,7 @@ namespace NIDV.ViewModel
             }
             catch (Exception exp)
             {
-                System.Console.WriteLine(exp);                
+                TigerApp.Logging.Log.Error("There was an error when loading the language list.", exp, "OnLoad");
             }
         }
         #endregion

@@ -147,7 +147,9 @@ namespace NIDV.ViewModel
                         Pid = dic["PID"].Trim()
                     };
                     // The handlers are attached before ResetAllCom, so any event raised from it
-                    // reaches them.
+                    // reaches them. Detaching first keeps one subscription when this runs again.
+                    MRZReader.Instance.OnReadMRZEvent -= Instance_OnReadMRZEvent;
+                    MRZReader.Instance.OnMrzDeviceConnected -= Instance_OnMrzDeviceConnected;
                     MRZReader.Instance.OnReadMRZEvent += Instance_OnReadMRZEvent;
                     MRZReader.Instance.OnMrzDeviceConnected += Instance_OnMrzDeviceConnected;
                     MRZReader.Instance.ResetAllCom();

@@ -43,8 +43,8 @@ namespace NIDV.ViewModel
     public class ShellViewModel : ViewModelBase
     {
         /// <summary>
-        /// True from the first close request until the user answers "No" or closes the dialog. It
-        /// also tells OnClosing whether the shutdown event was already raised.
+        /// True from a close request that shows the confirm dialog until the user answers "No" or
+        /// closes the dialog. It also tells OnClosing whether the shutdown event was already raised.
         /// </summary>
         private bool _isShutdownAttempt;
         private EventHandler<ShutdownEventArgs> shutDownApp;
@@ -882,7 +882,9 @@ namespace NIDV.ViewModel
                 LanguageSelectionVM_OnClosed(_languageSelectionVM, EventArgs.Empty);
             }
 
-            _isShutdownAttempt = true;
+            // Set only when the confirm can show. While another popup is open ShowConfirm shows
+            // nothing, and the flag stays false so that a later request asks again.
+            _isShutdownAttempt = IsEnabled;
 
             string msg = TranslationManager.Instance.Translate("ConfirmShutdownMsg", Mode.SentenceCase);
 

@@ -1,6 +1,9 @@
 using System;
 using System.ComponentModel.Composition.Hosting;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
@@ -73,15 +76,6 @@ namespace NIDV.Tests
             return TranslationManager.Instance.Translate(key);
         }
 
-        /// <summary>The view model never detaches its device handlers; later benches must not reach it.</summary>
-        private static void Remove(ChipDataViewModel vm)
-        {
-            var notifier = DeviceNotifiers.Instance[DevType.SmartCard];
-            notifier.OnDeviceArrived -= (EventHandler<DeviceEvent>)Delegate.CreateDelegate(typeof(EventHandler<DeviceEvent>), vm, "notifier_OnDeviceArrived");
-            notifier.OnDeviceRemoved -= (EventHandler<DeviceEvent>)Delegate.CreateDelegate(typeof(EventHandler<DeviceEvent>), vm, "notifier_OnDeviceRemoved");
-            vm.OnRemoveView();
-        }
-
         [Fact]
         public async Task ChipReadingFollowsReaderAndCard()
         {
@@ -107,7 +101,58 @@ namespace NIDV.Tests
             Assert.Equal("House 1, Road 2, Dhaka", vm.ChipDetails.PresentAddress);
             Assert.True(CommandHelper.Instance["NextCommand"].CanExecute(null));
             Assert.True(CommandHelper.Instance["ExportCommand"].CanExecute(null));
-            Remove(vm);
+
+            // Once removed, the view no longer follows the readers.
+            vm.OnRemoveView();
+            var changed = new List<string>();
+            vm.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            File.AppendAllText(Path.Combine(_bench, "devices.txt"), "SmartCard | 072F | 90CC | Reader C | usb#c\n");
+            Thread.Sleep(1000);
+            Assert.Empty(changed);
+        }
+
+        /// <summary>A UI thread's message loop: what is posted to it runs in turn on that one thread.</summary>
+        private sealed class UiThread : SynchronizationContext
+        {
+            private readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
+
+            public UiThread(Action start)
+            {
+                new Thread(() =>
+                {
+                    SetSynchronizationContext(this);
+                    start();
+                    foreach (var work in _queue.GetConsumingEnumerable())
+                        work();
+                }) { IsBackground = true }.Start();
+            }
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                _queue.Add(() => d(state));
+            }
+        }
+
+        [Fact]
+        public void OverlappingChipReadsOnTheUiThreadBothFinish()
+        {
+            NewBench("SmartCard | 072F | 90CC | Reader A | usb#a");
+            PutCard("Reader A", "readonly", "personal", "NewNid=1234567890");
+            PutCard("Reader A", "updateable", "address", "PresentAddress=House 1, Road 2, Dhaka");
+            PutCard("Reader A", "biometric", "fingers", "RightIndexFinger=AQID");
+            RegistryUtility.WriteRegistryKey(RegistryConstants.DEVICES_PATH, RegistryConstants.SMARTCARD_KEY, "Reader A");
+            ChipDataViewModel vm = null;
+            Task<ReaderStatus>[] reads = null;
+            // Two reads on the UI thread, as when setup is done while a device arrival is reading.
+            new UiThread(() =>
+            {
+                vm = new ChipDataViewModel(new ChipView(), new CompositionContainer());
+                reads = new[] { vm.PrepareViewModel(), vm.PrepareViewModel() };
+            });
+
+            WaitFor(() => reads != null && reads.All(r => r.IsCompleted) && vm.ChipDetails.RightIndexFinger != null);
+            Assert.All(reads, r => Assert.Equal(ReaderStatus.SUCCESS, r.Result));
+            vm.OnRemoveView();
         }
 
         [Fact]
@@ -122,7 +167,7 @@ namespace NIDV.Tests
             Assert.Null(vm.ChipDetails.NewNid);
             Assert.False(vm.IsShowReadonlyData);
             Assert.Equal(T("PleaseInsertCardToReaderCorrectly"), vm.PopupMessage);
-            Remove(vm);
+            vm.OnRemoveView();
         }
 
         [Fact]
