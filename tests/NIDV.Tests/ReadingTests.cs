@@ -7,7 +7,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
-using DeviceLib;
 using Newtonsoft.Json;
 using NIDV.Infrastructure.Globals;
 using NIDV.Manager;
