@@ -315,7 +315,7 @@ namespace NIDV.Manager
             get
             {
                 // DeviceContent comes from _deviceViewModels, which is only set by ShowSetupWizard
-                // or ShowConfigWizerd.
+                // or ShowConfigWizard.
                 if (_scVM == null)
                 {
                     _scVM = new DeviceControlViewModel
@@ -639,7 +639,7 @@ namespace NIDV.Manager
         /// Shows one device page. With a single expected view, only Finish is visible. devType must
         /// be SmartCard, Barcode or Mrz so that SwitchView(0) has a page to show.
         /// </summary>
-        public void ShowConfigWizerd(CompositionContainer shellContainer, DevType devType)
+        public void ShowConfigWizard(CompositionContainer shellContainer, DevType devType)
         {
 
             _expectedViews.Clear();

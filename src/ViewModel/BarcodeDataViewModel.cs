@@ -307,7 +307,7 @@ namespace NIDV.ViewModel
             // PrepareViewModel runs only once for that wizard.
             SetupManager.Instance.OnWizardClosed += Instance_OnWizardClosed;
             SetupManager.Instance.OnSetupDone += Instance_OnSetupDone;
-            SetupManager.Instance.ShowConfigWizerd(ShellContainer, DevType.Barcode);
+            SetupManager.Instance.ShowConfigWizard(ShellContainer, DevType.Barcode);
         }
 
         private void Instance_OnSetupDone(object sender, EventArgs e)

@@ -567,7 +567,7 @@ namespace NIDV.ViewModel
             // fires first, so they do not accumulate.
             SetupManager.Instance.OnWizardClosed += Instance_OnWizardClosed;
             SetupManager.Instance.OnSetupDone += Instance_OnSetupDone;
-            SetupManager.Instance.ShowConfigWizerd(ShellContainer, DevType.SmartCard);
+            SetupManager.Instance.ShowConfigWizard(ShellContainer, DevType.SmartCard);
         }
 
         /// <summary>

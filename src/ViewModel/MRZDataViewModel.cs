@@ -251,7 +251,7 @@ namespace NIDV.ViewModel
         {
             Manager.SetupManager.Instance.OnWizardClosed += Instance_OnWizardClosed;
             Manager.SetupManager.Instance.OnSetupDone += Instance_OnSetupDone;
-            Manager.SetupManager.Instance.ShowConfigWizerd(this.ShellContainer, DevType.Mrz);
+            Manager.SetupManager.Instance.ShowConfigWizard(this.ShellContainer, DevType.Mrz);
         }
 
         private void Instance_OnSetupDone(object sender, EventArgs e)
