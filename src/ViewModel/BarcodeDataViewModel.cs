@@ -128,8 +128,8 @@ namespace NIDV.ViewModel
         [ImportingConstructor]
         public BarcodeDataViewModel(IBarcodeDataView view)
         {
-            View = view as IBaseView;
-            View.ViewModel = this as IBaseViewModel;
+            View = view;
+            View.ViewModel = this;
             _savedReader = string.Empty;
             _popupMessageKey = string.Empty;
             SetupReaderCommand = new CommandHandler<object, object>(SetupReaderCommandAction);

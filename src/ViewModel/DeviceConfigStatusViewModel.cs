@@ -67,8 +67,8 @@ namespace NIDV.ViewModel
         [ImportingConstructor] 
         public DeviceConfigStatusViewModel(IDeviceConfigStatusView view)
         {
-            View = view as IView;
-            View.ViewModel = this as IViewModel;
+            View = view;
+            View.ViewModel = this;
         }
         #endregion
         #endregion
