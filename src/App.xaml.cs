@@ -89,15 +89,10 @@ namespace NIDV
 
             // If another copy of the same executable is running, the user is told and startup
             // stops.
-            var obj = PriorProcess();
-            if (obj != null)
+            if (PriorProcess() != null)
             {
-                var pi = PriorProcess();
-                if (pi != null)
-                {
-                    MessageBox.Show(TranslationManager.Instance.Translate("AnotherInstanceRunning"),TranslationManager.Instance.Translate("NIDVerification"));
-                    return false;
-                }
+                MessageBox.Show(TranslationManager.Instance.Translate("AnotherInstanceRunning"),TranslationManager.Instance.Translate("NIDVerification"));
+                return false;
             }
             return true;
         }

@@ -712,10 +712,9 @@ namespace NIDV.ViewModel
                 return false;
             }
             
-            DeviceInfo duplicateDevice = SelectedDevice;
             // Success only when nothing is selected yet and no listed device has the same Pid.
             // Setting SelectedDevice then saves it and starts its test.
-            if (duplicateDevice == null && !DeviceCollection.Any(dev => dev.Pid.Equals(devInfo.Pid)))
+            if (SelectedDevice == null && !DeviceCollection.Any(dev => dev.Pid.Equals(devInfo.Pid)))
             {
                 SelectedDevice = devInfo;
                 DevCheckStatus.IsChecked = true;
@@ -734,10 +733,9 @@ namespace NIDV.ViewModel
         private async Task MrzReaderArrived(DeviceInfo devInfo)
         {
             {
-                DeviceInfo duplicateDevice = SelectedDevice;
                 // Same rule as for barcode scanners, without the product name filter or the open
                 // attempt.
-                if (duplicateDevice == null && !DeviceCollection.Any(dev => dev.Pid.Equals(devInfo.Pid)))
+                if (SelectedDevice == null && !DeviceCollection.Any(dev => dev.Pid.Equals(devInfo.Pid)))
                 {
                     SelectedDevice = devInfo;
                     DevCheckStatus.IsChecked = true;

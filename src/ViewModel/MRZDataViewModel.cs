@@ -213,8 +213,7 @@ namespace NIDV.ViewModel
             {
                 try
                 {
-                    var mrzSate = MrzParser.parse(mrzRes.MRZData, true);
-                    MrzData = GetMrzData(mrzSate);
+                    MrzData = GetMrzData(MrzParser.parse(mrzRes.MRZData, true));
                     WcfDataCollector.Instance.MrzData = MrzData;
                     IsShowMrzData = true;
                     CommandHelper.Instance.EnableCommand("RefreshCommand");

@@ -82,8 +82,8 @@ namespace NIDV.ViewModel
                 do
                 {
                     comparand = handler;
-                    EventHandler<ShutdownEventArgs> value2 = (EventHandler<ShutdownEventArgs>)Delegate.Combine(comparand, value);
-                    handler = Interlocked.CompareExchange<EventHandler<ShutdownEventArgs>>(ref this.shutDownApp, value2, comparand);
+                    handler = Interlocked.CompareExchange(ref this.shutDownApp,
+                        (EventHandler<ShutdownEventArgs>)Delegate.Combine(comparand, value), comparand);
                 }
                 while (handler != comparand);
             }
@@ -94,8 +94,8 @@ namespace NIDV.ViewModel
                 do
                 {
                     comparand = handler;
-                    EventHandler<ShutdownEventArgs> value2 = (EventHandler<ShutdownEventArgs>)Delegate.Remove(comparand, value);
-                    handler = Interlocked.CompareExchange<EventHandler<ShutdownEventArgs>>(ref this.shutDownApp, value2, comparand);
+                    handler = Interlocked.CompareExchange(ref this.shutDownApp,
+                        (EventHandler<ShutdownEventArgs>)Delegate.Remove(comparand, value), comparand);
                 }
                 while (handler != comparand);
             }

@@ -69,8 +69,7 @@ namespace NIDV.ViewModel
             SmartCardUtils.Instance.StartMonitoring(DevInfo.Description, ref isCardInserted);
             if (isCardInserted)
             {
-                var da = SmartCardUtils.Instance.ReadUUID();
-                Data = "UUID: " + da;
+                Data = "UUID: " + SmartCardUtils.Instance.ReadUUID();
             }
         }
 
@@ -83,8 +82,7 @@ namespace NIDV.ViewModel
 
         private void Instance_OnCardInserted(object sender, EventArgs e)
         {
-            var da = SmartCardUtils.Instance.ReadUUID();
-            Data = "UUID: " + da;
+            Data = "UUID: " + SmartCardUtils.Instance.ReadUUID();
         }
 
 

@@ -103,7 +103,7 @@ namespace NIDV.ViewModel
                     // raised.
                     LocaleManager.SetCurrentLanguage(cultureCode);
 
-                    var regResult = RegistryUtility.WriteRegistryKey(RegistryConstants.KEY_PATH, RegistryConstants.LOCALE_KEY_NAME, cultureCode);
+                    RegistryUtility.WriteRegistryKey(RegistryConstants.KEY_PATH, RegistryConstants.LOCALE_KEY_NAME, cultureCode);
                     SetCulture(cultureCode);
                     if (OnLanguageChanged != null)
                     {
