@@ -58,7 +58,7 @@ namespace NIDV.ViewModel
         /// <summary>
         /// This serialises the device arrival and removal handlers.
         /// </summary>
-        private readonly SemaphoreSlim _dLock = new SemaphoreSlim(1, 1);
+        private readonly SemaphoreSlim _deviceLock = new SemaphoreSlim(1, 1);
         #endregion
 
         #region Public Methods
@@ -215,11 +215,11 @@ namespace NIDV.ViewModel
 
         private async void notifier_OnDeviceRemoved(object sender, DeviceEvent e)
         {
-            // If another device event holds _dLock, this event is dropped rather than queued
+            // If another device event holds _deviceLock, this event is dropped rather than queued
             // behind it.
-            if (_dLock.CurrentCount == 0)
+            if (_deviceLock.CurrentCount == 0)
                 return;
-            await _dLock.WaitAsync();
+            await _deviceLock.WaitAsync();
             try
             {
                 if (string.IsNullOrEmpty(_savedReader))
@@ -263,15 +263,15 @@ namespace NIDV.ViewModel
             }
             finally
             {
-                _dLock.Release();
+                _deviceLock.Release();
             }
         }
 
         private async void notifier_OnDeviceArrived(object sender, DeviceEvent e)
         {
-            if (_dLock.CurrentCount == 0)
+            if (_deviceLock.CurrentCount == 0)
                 return;
-            await _dLock.WaitAsync();
+            await _deviceLock.WaitAsync();
             try
             {
                 // This flag is shared with Instance_OnCardInserted, so a card insertion is ignored
@@ -318,7 +318,7 @@ namespace NIDV.ViewModel
             }
             finally
             {
-                _dLock.Release();
+                _deviceLock.Release();
             }
         }
 
